@@ -1,12 +1,12 @@
 #!/usr/bin/env bash
-# Builds fix_hosts and runs it in scratch folders on a drivers\etc\hosts file; as root, for chown and setpriv.
+# Builds fix_hosts and runs it on drivers\etc\hosts files in scratch folders; as root.
 root=$(cd "$(dirname "$0")/.." && pwd) f='drivers\etc\hosts'
 stub=$root/stubs/hosts tmp=$(mktemp -d) && trap 'rm -rf "$tmp"' EXIT && chmod 755 "$tmp"
 dotnet build "$root/src" -o "$tmp/bin" -nologo -v q >"$tmp/log" || { grep error "$tmp/log" | sort -u; exit 1; }
 printf %s "$(grep -v dalratra "$stub")" >"$tmp/fixed.hosts"
 echo '127.0.0.1 localhost' >"$tmp/clean.hosts"
 pass=0 fail=0 nobody='setpriv --reuid=nobody --regid=nogroup --clear-groups'
-# run NAME [HOSTS OWNER MODE [RUNNER]]: runs the program in scratch folder $d; $out is its first line.
+# run NAME [HOSTS OWNER MODE [RUNNER]]: runs the program in folder $d; $out is its first line.
 run() {
   d=$tmp/$1 && mkdir -m 755 "$d"
   [ -z "$2" ] || { cp "$2" "$d/$f" && chown "$3" "$d/$f" && chmod "$4" "$d/$f"; }
