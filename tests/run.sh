@@ -5,6 +5,7 @@ stub=$root/stubs/hosts tmp=$(mktemp -d) && trap 'rm -rf "$tmp"' EXIT && chmod 75
 dotnet build "$root/src" -o "$tmp/bin" -nologo -v q >"$tmp/log" || { grep error "$tmp/log" | sort -u; exit 1; }
 printf %s "$(grep -v dalratra "$stub")" >"$tmp/fixed.hosts"
 echo '127.0.0.1 localhost' >"$tmp/clean.hosts"
+mended='[ "$out" = hosts修复完成。 ] && cmp -s "$d/$f" "$tmp/fixed.hosts"'
 pass=0 fail=0 nobody='setpriv --reuid=nobody --regid=nogroup --clear-groups'
 # run NAME [HOSTS OWNER MODE [RUNNER]]: runs the program in folder $d; $out is its first line.
 run() {
@@ -14,13 +15,13 @@ run() {
 }
 ok() { if eval "$1"; then pass=$((pass + 1)); else fail=$((fail + 1)); echo "FAIL ${d##*/}: $out"; fi; }
 run stub "$stub" root 644
-ok '[ "$out" = hosts修复完成。 ] && cmp -s "$d/$f" "$tmp/fixed.hosts"'
+ok "$mended"
 run clean "$tmp/clean.hosts" root 644
 ok '[ "$out" = hosts没有屏蔽dalratra，无需修复。 ] && cmp -s "$d/$f" "$tmp/clean.hosts"'
 run missing
 ok '[ "$out" = hosts文件不存在。 ]'
 run readonly "$stub" nobody 444 "$nobody"
-ok '[ "$out" = hosts修复完成。 ] && cmp -s "$d/$f" "$tmp/fixed.hosts" && [ "$(stat -c %a "$d/$f")" = 444 ]'
+ok "$mended"' && [ "$(stat -c %a "$d/$f")" = 444 ]'
 run denied "$stub" root 444 "$nobody"
 ok '[[ $out == hosts修复失败，信息：?* ]] && cmp -s "$d/$f" "$stub"'
 echo "$pass passed, $fail failed"
