@@ -27,7 +27,7 @@ namespace fix_hosts
                 }
                 else
                 {
-                    hostsFileContent = Regex.Replace(hostsFileContent, @"127.*?dalratra.net", string.Empty).Trim();
+                    hostsFileContent = Regex.Replace(hostsFileContent, @"(127|0\.0\.0\.0).*?dalratra.net", string.Empty).Trim();
                     try
                     {
                         File.WriteAllText(path, hostsFileContent);
@@ -57,6 +57,10 @@ namespace fix_hosts
                             {
                                 opResult = "hosts修复失败，信息：" + ex2.Message;
                             }
+                        }
+                        else
+                        {
+                            opResult = "hosts修复失败，信息：" + ex.Message;
                         }
                     }
                 }

@@ -6,7 +6,10 @@ dotnet build "$root/src" -o "$tmp/bin" -nologo -v q >"$tmp/log" || { grep error 
 printf %s "$(grep -v dalratra "$stub")" >"$tmp/fixed.hosts"
 echo '127.0.0.1 localhost' >"$tmp/clean.hosts"
 mended='[ "$out" = hosts修复完成。 ] && cmp -s "$d/$f" "$tmp/fixed.hosts"'
+failed='[[ $out == hosts修复失败，信息：?* ]] && cmp -s "$d/$f" "$stub"'
 pass=0 fail=0 nobody='setpriv --reuid=nobody --regid=nogroup --clear-groups'
+# Runs a command with its working folder mounted read-only.
+rofs() { unshare -m sh -c 'mount --bind -o ro . . && cd "$PWD" && exec "$@"' sh "$@"; }
 # run NAME [HOSTS OWNER MODE [RUNNER]]: runs the program in folder $d; $out is its first line.
 run() {
   d=$tmp/$1 && mkdir -m 755 "$d"
@@ -23,6 +26,8 @@ ok '[ "$out" = hosts文件不存在。 ]'
 run readonly "$stub" nobody 444 "$nobody"
 ok "$mended"' && [ "$(stat -c %a "$d/$f")" = 444 ]'
 run denied "$stub" root 444 "$nobody"
-ok '[[ $out == hosts修复失败，信息：?* ]] && cmp -s "$d/$f" "$stub"'
+ok "$failed"
+run rofs "$stub" root 644 rofs
+ok "$failed"
 echo "$pass passed, $fail failed"
 [ "$fail" = 0 ]
