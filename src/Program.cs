@@ -42,15 +42,15 @@ namespace fix_hosts
                         {
                             try
                             {
-                                FileAttributes fi = File.GetAttributes(path);
-                                if((fi & FileAttributes.ReadOnly)==FileAttributes.ReadOnly)
+                                FileAttributes attributes = File.GetAttributes(path);
+                                if((attributes & FileAttributes.ReadOnly)==FileAttributes.ReadOnly)
                                 {
-                                    File.SetAttributes(path, fi & ~FileAttributes.ReadOnly);
+                                    File.SetAttributes(path, attributes & ~FileAttributes.ReadOnly);
                                 }
                                 File.WriteAllText(path, hostsFileContent);
                                 // Puts back the original attributes, read-only included, after the
                                 // retry succeeds.
-                                File.SetAttributes(path, fi);
+                                File.SetAttributes(path, attributes);
                                 opResult = "hosts修复完成。";
                             }
                             catch(Exception ex2)
